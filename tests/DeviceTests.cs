@@ -84,23 +84,28 @@ public class DeviceTests
         thread.Start();
         Assert.True(Running.WaitFor(() => form != null && form.IsHandleCreated && Form.ActiveForm == form));
         List<int> pressed = new List<int>();
-        Action<string> press = keys => { form.Invoke((Action)(() => SendKeys.SendWait(keys))); Thread.Sleep(300); };
+        bool active = true;
+        Action<string> press = keys => form.Invoke((Action)(() => SendKeys.SendWait(keys)));
         form.Invoke((Action)(() =>
         {
             System.HardKeys hardKeys = new System.HardKeys(form, true, new[] { (int)Keys.A }, false);
             hardKeys.HardKeyPressed += (sender, e) => pressed.Add(hardKeys.KeyPressed);
+            form.Activated += (sender, e) => active = true;
+            form.Deactivate += (sender, e) => active = false;
         }));
-        press("ab");
-        Assert.Equal(new[] { (int)Keys.A }, pressed);
+        press("ba");
+        Assert.True(Running.WaitFor(() => pressed.Count == 1));
+        Assert.Equal((int)Keys.A, pressed[0]);
         Form other = null;
         form.Invoke((Action)(() => { other = new Form(); other.Show(); }));
-        Assert.True(Running.WaitFor(() => Form.ActiveForm == other));
+        Assert.True(Running.WaitFor(() => !active));
         press("a");
+        Thread.Sleep(500);
         Assert.Single(pressed);
         form.Invoke((Action)(() => other.Close()));
-        Assert.True(Running.WaitFor(() => Form.ActiveForm == form));
+        Assert.True(Running.WaitFor(() => active));
         press("a");
-        Assert.Equal(2, pressed.Count);
+        Assert.True(Running.WaitFor(() => pressed.Count == 2));
         form.Invoke((Action)(() => form.Close()));
     }
 }

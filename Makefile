@@ -11,7 +11,7 @@ build:
 
 test: build
 	cd bin && TZ=Asia/Tokyo DEVICE_REGISTRY=$$(mktemp) $(SCREEN) sh -c \
-		'matchbox-window-manager & mono $(RUNNER) uchuhiko.Tests.dll -noappdomain -parallel none'
+		'matchbox-window-manager & timeout 900 mono $(RUNNER) uchuhiko.Tests.dll -noappdomain -parallel none'
 
 run: build
 	cd bin && { mono SimulatorService.exe $(PORT) & } && trap "kill $$!" EXIT && \

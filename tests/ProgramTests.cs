@@ -53,6 +53,8 @@ public sealed class ProgramTests : IDisposable
         Assert.True(Running.WaitFor(() => main.activeState && !settings.Visible));
         run.Click("_mnuset");
         Assert.True(Running.WaitFor(() => settings.activeState));
+        run.Click("_mnuabout");
+        Assert.True(Running.WaitFor(() => about.activeState));
     }
 
     [Fact]
@@ -132,6 +134,7 @@ public sealed class ProgramTests : IDisposable
         run.Run("_chkback_click");
         Assert.Contains("released", Running.Device(() => run.Answer(() => main.Close(), "Yes")));
         Assert.True(run.Thread.Join(5000));
+        Assert.Empty(run.App.htControls);
         Registry.Registry registry = new Registry.Registry();
         registry.RootKey(Registry.Registry.rtCurrentUser);
         Assert.Equal(run.App.b4pdir + "\\uchuhiko.exe", registry.GetString("Software\\ZalroVia\\Uchuhiko", "Path"));

@@ -32,7 +32,17 @@ public sealed class Running : IDisposable
 
     public T Get<T>(string name) { return (T)App.htControls[name]; }
 
-    public void On(Action action) { App.mainForm.Invoke(action); }
+    /// <summary>
+    /// Runs the function on the form's thread, failing when the program does not answer.
+    /// </summary>
+    public T On<T>(Func<T> function)
+    {
+        IAsyncResult done = App.mainForm.BeginInvoke(function);
+        Xunit.Assert.True(done.AsyncWaitHandle.WaitOne(30000), "The program does not answer.");
+        return (T)App.mainForm.EndInvoke(done);
+    }
+
+    public void On(Action action) { On(() => { action(); return 0; }); }
 
     public Action Sub(string name) { return () => ((b4p.del0)App.htSubs[name])(); }
 
@@ -46,10 +56,9 @@ public sealed class Running : IDisposable
     /// </summary>
     public string Answer(Action action, string button)
     {
-        Form main = App.mainForm;
-        IAsyncResult done = main.BeginInvoke(action);
+        IAsyncResult done = App.mainForm.BeginInvoke(action);
         string text = null;
-        WaitFor(() => (text = (string)main.Invoke((Func<string>)(() => Press(button)))) != null || done.IsCompleted);
+        WaitFor(() => (text = On(() => Press(button))) != null || done.IsCompleted);
         done.AsyncWaitHandle.WaitOne(5000);
         return text;
     }

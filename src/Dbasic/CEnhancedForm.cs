@@ -63,9 +63,9 @@ namespace Dbasic
 			catch {throw new Exception("Error assigning event to " + name.Remove(0,1)  + ".\nCheck the number of arguments of each event sub.");}
 		}
 
-		public void drawImage(Graphics graphics,Bitmap bitmap,int left,int top,int right,int bottom)
+		public void drawImage(Graphics g,Bitmap bitmap,int left,int top,int right,int bottom)
 		{
-			graphics.DrawImage(bitmap,Rectangle.FromLTRB(left,top,right,bottom));
+			g.DrawImage(bitmap,Rectangle.FromLTRB(left,top,right,bottom));
 			Invalidate();
 		}
 

@@ -27,7 +27,7 @@ public sealed class Running : IDisposable
         Thread.SetApartmentState(ApartmentState.STA);
         Thread.IsBackground = true;
         Thread.Start();
-        WaitFor(() => App.mainForm != null && App.mainForm.activeState);
+        Xunit.Assert.True(WaitFor(() => App.mainForm != null && App.mainForm.activeState, 60), "The program did not start.");
     }
 
     public T Get<T>(string name) { return (T)App.htControls[name]; }
@@ -76,9 +76,9 @@ public sealed class Running : IDisposable
         return null;
     }
 
-    public static bool WaitFor(Func<bool> condition)
+    public static bool WaitFor(Func<bool> condition, int seconds = 5)
     {
-        for (int i = 0; i < 100; i++, Thread.Sleep(50))
+        for (int i = 0; i < seconds * 20; i++, Thread.Sleep(50))
             if (condition())
                 return true;
         return false;

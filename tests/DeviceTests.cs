@@ -5,7 +5,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -52,10 +54,22 @@ public class DeviceTests
         Assert.Equal("", registry.GetString(key, "Name"));
         Assert.Throws<ArgumentException>(() => registry.DeleteValue(key, "Name"));
         Assert.Equal(3, registry.ValueCount(key));
+        registry.SetMultiStringValue(key, "None", new string[0]);
+        Assert.Empty(registry.GetStringsArray(key, "None"));
+        uint handle = 0;
+        RegOpenKeyEx(Registry.Registry.rtLocalMachine, key, 0, 0, ref handle);
+        byte[] unended = Encoding.Unicode.GetBytes("Moon");
+        RegSetValueExW(handle, "Unended", 0, 1, unended, unended.Length);
+        RegCloseKey(handle);
+        Assert.Equal("Moon", registry.GetString(key, "Unended"));
     }
 
+    [DllImport("coredll.dll")] static extern int RegOpenKeyEx(uint hKey, string subKey, int options, int sam, ref uint result);
+    [DllImport("coredll.dll")] static extern int RegSetValueExW(uint hKey, string name, int reserved, int type, byte[] data, int size);
+    [DllImport("coredll.dll")] static extern int RegCloseKey(uint hKey);
+
     [Fact]
-    public void HardwareInputPanelClipboardDeviceIdFolderAndBluetooth()
+    public void HardwareInputPanelClipboardDeviceIdFolderBluetoothAndBacklight()
     {
         System.Hardware hardware = new System.Hardware();
         List<object> changes = new List<object>();
@@ -72,6 +86,11 @@ public class DeviceTests
         Assert.Throws<Exception>(() => hardware.GetSpecialFolder(0x99));
         hardware.BluetoothMode = 1;
         Assert.Equal(1, hardware.BluetoothMode);
+        Assert.Matches(@"^device: BKL1: held at power state D0 \(requirement (\d+)\)\ndevice: power requirement \1 released\n$",
+            Running.Device(() => { hardware.BackLightOn(); hardware.BackLightOn(); hardware.BackLightNormal(); hardware.Dispose(); }));
+        // As the constructor leaves it on a device without an input panel.
+        typeof(System.Hardware).GetField("sip", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(hardware, null);
+        Assert.Equal(0, hardware.SIPHeight);
     }
 
     [Fact]

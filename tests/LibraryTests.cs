@@ -8,6 +8,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -63,6 +64,17 @@ public class LibraryTests
         file.Position = 0;
         file.Offset(8 + 5000);
         Assert.Equal(new Size(3, 2), file.RetrieveImage().Size);
+        file.Position = 0;
+        file.WriteInt64(file.Length);
+        foreach (Action retrieve in new Action[] { () => file.RetrieveFile(copy), () => file.RetrieveImage() })
+        {
+            file.Position = 0;
+            Exception thrown = null;
+            Thread reading = new Thread(() => thrown = Record.Exception(retrieve)) { IsBackground = true };
+            reading.Start();
+            Assert.True(reading.Join(5000), "A cut container hangs.");
+            Assert.IsType<EndOfStreamException>(thrown);
+        }
     }
 
     [Fact]
@@ -85,6 +97,10 @@ public class LibraryTests
         o.SetProperty("TextAlign", "middlecenter");
         o.SetProperty("Visible", "False");
         Assert.Equal(new object[] { "MiddleCenter", false }, new[] { o.GetProperty("TextAlign"), o.GetProperty("Visible") });
+        Assert.Null(o.GetProperty("Tag"));
+        o.CreateNew("System.Windows.Forms.TabControl" + Door.Object.System_Windows_Forms);
+        o.SetProperty("Padding", new Point(9, 4));
+        Assert.Equal(new Point(9, 4), o.GetProperty("Padding"));
     }
 
     /// <summary>

@@ -151,6 +151,9 @@ public sealed class ProgramTests : IDisposable
             Assert.Equal("GET http://space.jpl.nasa.gov/cgi-bin/wspace?tbody=599&vbody=1001&month=3&day=4&year=2026&hour=1&minute=30" +
                 "&rfov=60&bfov=30&fovmul=1&brite=1&showsc=1 200", simulator.Request());
             Assert.Equal(new Size(800, 450), run.Get<PictureBox>("_imgsim").Image.Size);
+            run.On(() => { run.Get<TextBox>("_txtzt").Text = "+05.50"; run.Get<NumericUpDown>("_numdst").Value = 1; });
+            run.Run("_mnugo_click");
+            Assert.StartsWith("GET http://space.jpl.nasa.gov/cgi-bin/wspace?tbody=599&vbody=1001&month=3&day=4&year=2026&hour=4&minute=0&", simulator.Request());
         }
     }
 

@@ -63,6 +63,7 @@ namespace BinaryFile {
 				int count = fs.Read(buffer, 0, Math.Min(buffersize, (int)containerFileSize));
 				long sumReadBytes = 0;
 				while (sumReadBytes < containerFileSize) {
+					if (count == 0) throw new EndOfStreamException();
 					sumReadBytes += count;
 					targetStream.Write(buffer, 0, count);
 					count = fs.Read(buffer, 0, Math.Min(buffersize, (int)(containerFileSize - sumReadBytes)));
@@ -83,11 +84,13 @@ namespace BinaryFile {
 				int count = fs.Read(buffer, 0, Math.Min(buffersize, (int)containerFileSize));
 				long sumReadBytes = 0;
 				while (sumReadBytes < containerFileSize) {
+					if (count == 0) throw new EndOfStreamException();
 					sumReadBytes += count;
 					targetStream.Write(buffer, 0, count);
 					count = fs.Read(buffer, 0, Math.Min(buffersize, (int)(containerFileSize - sumReadBytes)));
 				}
-				b = new Bitmap(targetStream);
+				// The bitmap reads from its own stream, which must stay open while the bitmap lives.
+				b = new Bitmap(new MemoryStream(targetStream.ToArray()));
 			}
 			return b;
 		}

@@ -166,6 +166,7 @@ namespace Dbasic
 		{
 			try
 			{
+				_setoffset();
 				if(_chkutc.Checked.ToString(cul).ToLower(cul).ToLower(cul)=="true")
 				{
 					_dtpick.Value=(double)_dtpick.Value-((var_dt=="")?0:double.Parse(var_dt,cul));
@@ -184,12 +185,24 @@ namespace Dbasic
 			try
 			{
 				timeFormat="zzz".Replace("M","m").Replace("S","s").Replace("T","t");
-				var_zt=new DateTime((long)(double)DateTime.Now.Ticks).ToString(timeFormat,cul).Replace(":",".");
+				var_zt=TimeSpan.Parse(new DateTime((long)(double)DateTime.Now.Ticks).ToString(timeFormat,cul).TrimStart('+'),cul).TotalHours.ToString("+00.00;-00.00",cul);
 				timeFormat="HH:mm:ss".Replace("M","m").Replace("S","s").Replace("T","t");
 				return var_zt;
 			}
 			catch(Exception ex)
 			{ShowError(ex,"_gettimezone"); return "";}
+		}
+		string _setoffset()
+		{
+			try
+			{
+				var_zt=_txtzt.Text;
+				var_dst=_numdst.Value.ToString(cul);
+				var_dt=((((var_zt=="")?0:double.Parse(var_zt,cul))+((var_dst=="")?0:double.Parse(var_dst,cul)))*3.6E+10).ToString(cul);
+				return "";
+			}
+			catch(Exception ex)
+			{ShowError(ex,"_setoffset"); return "";}
 		}
 		string _context1_click()
 		{
@@ -313,6 +326,7 @@ namespace Dbasic
 			string var_dsc="";
 			try
 			{
+				_setoffset();
 				string var_tt=(((string[])var_todata)[_cmbto.SelectedIndex]==null)?"":((string[])var_todata)[_cmbto.SelectedIndex];
 				string var_tf=(((string[])var_fmdata)[_cmbfrom.SelectedIndex]==null)?"":((string[])var_fmdata)[_cmbfrom.SelectedIndex];
 				if(CompareEqual(var_tt,var_tf)==true)
@@ -693,6 +707,7 @@ namespace Dbasic
 		{
 			try
 			{
+				_setoffset();
 				if(_chkutc.Checked.ToString(cul).ToLower(cul).ToLower(cul)=="true")
 				{
 					_dtpick.Value=DateTime.Now.Ticks-((var_dt=="")?0:double.Parse(var_dt,cul));
@@ -745,6 +760,7 @@ namespace Dbasic
 			{
 				if(x>0)
 				{
+					if(_response!=null) _response.Close();
 					lastError = ex;
 					err_getsimimage1 = x;
 					localVars=new string[0] ;
@@ -811,6 +827,7 @@ namespace Dbasic
 			htSubs.Add("_mnuabout_click",new del0(_mnuabout_click));
 			htSubs.Add("_context1_click",new del0(_context1_click));
 			htSubs.Add("_gettimezone",new del0(_gettimezone));
+			htSubs.Add("_setoffset",new del0(_setoffset));
 			htSubs.Add("_chkutc_click",new del0(_chkutc_click));
 			htSubs.Add("_globals",new del0(_globals));
 

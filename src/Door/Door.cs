@@ -102,7 +102,8 @@ namespace Door {
 		}
 		public void SetProperty(string Property, object Value) {
 			Type t = ot;
-			PropertyInfo p = t.GetProperty(Property, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public);
+			// A derived type that redeclares the property has two of that name: the first is taken, as the getter takes it.
+			PropertyInfo p = Array.Find(t.GetProperties(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public), pi => pi.Name == Property);
 			Type pt = p.PropertyType;
 			object val2 = _Helper.YazeEreh(Value, pt);
 			p.SetValue(o, val2, null);
@@ -113,7 +114,7 @@ namespace Door {
 		}
 		public void SetProperty(string Property, object Value, int Index) {
 			Type t = ot;
-			PropertyInfo p = t.GetProperty(Property, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public);
+			PropertyInfo p = Array.Find(t.GetProperties(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public), pi => pi.Name == Property);
 			Type pt = p.PropertyType;
 			object val2 = _Helper.YazeEreh(Value, pt);
 			p.SetValue(o, val2, new object[] { Index });
@@ -182,6 +183,7 @@ namespace Door {
 			}
 		}
 		private object args = null;
+		private Action detach;
 
 		public Event(object Object, string Event) {
 			eventObject = new object[] { this, "NewEvent" };
@@ -193,7 +195,9 @@ namespace Door {
 			Delegates.Add(typeof(KeyPressEventHandler), new KeyPressEventHandler(eventHandler));
 			Delegates.Add(typeof(MouseEventHandler), new MouseEventHandler(eventHandler));
 			Delegates.Add(typeof(PaintEventHandler), new PaintEventHandler(eventHandler));
-			e.AddEventHandler(Object, Delegates[e.EventHandlerType]);
+			Delegate handler = Delegates[e.EventHandlerType];
+			e.AddEventHandler(Object, handler);
+			detach = () => e.RemoveEventHandler(Object, handler);
 		}
 
 		public object Data {
@@ -205,6 +209,7 @@ namespace Door {
 		}
 
 		public void Dispose() {
+			detach();
 			eventSignalled = null;
 		}
 	}
@@ -212,6 +217,7 @@ namespace Door {
 		static CultureInfo cul = new CultureInfo("en-US", false);
 
 		public static object KabelEreh(object o) {
+			if (o == null) return null;
 			Type t = o.GetType();
 			if (t.IsEnum) {
 				return o.ToString();
@@ -220,7 +226,7 @@ namespace Door {
 		}
 
 		public static object YazeEreh(object o, Type t) {
-			if (o.GetType() == typeof(string)) {
+			if (o is string) {
 				// System.String
 				if (t == typeof(string))
 					return o;

@@ -81,9 +81,9 @@ namespace Registry
             KeyDisposition lpdwStatus = (KeyDisposition)0;
             RegOptions dwOptions = RegOptions.NonVolatile;
             int result = RegCreateKeyEx(phkResult, NewSubKey, 0, null, dwOptions, 0, IntPtr.Zero, ref newKey, ref lpdwStatus);
+            Close(phkResult);
             if (result != 0)
             {    throw new ExternalException("An error occured creating the registry key."); }
-            Close(phkResult);
             Close(newKey);
         }
         private uint OpenSubKey(string name)
@@ -98,14 +98,18 @@ namespace Registry
         public void DeleteSubKeyTree(string SubKey, string RemoveKey)
         {
             uint key = OpenSubKey(SubKey);
-            RegDeleteKey(key, RemoveKey);
+            int result = RegDeleteKey(key, RemoveKey);
             Close(key);
+            if (result != 0)
+            {   throw new ExternalException("An error occured deleting the registry key"); }
         }
         public void DeleteSubKey(string SubKey, string RemoveKey)
         {
             uint key = OpenSubKey(SubKey);
-            RegDeleteKey(key, RemoveKey);
+            int result = RegDeleteKey(key, RemoveKey);
             Close(key);
+            if (result != 0)
+            {   throw new ExternalException("An error occured deleting the registry key"); }
         }
         public string[] GetSubKeyNames(string SubKey)
         {
@@ -200,12 +204,14 @@ namespace Registry
             case RegistryValueKind.REG_SZ:
             case RegistryValueKind.REG_EXPAND_SZ: // not handled
                 str = ASCIIEncoding.Unicode.GetString(dataArray, 0, cbData);
-                return str.Substring(0, str.IndexOf('\0'));
+                return str.Split('\0')[0];
 
             case RegistryValueKind.REG_MULTI_SZ:
                 str = ASCIIEncoding.Unicode.GetString(dataArray, 0, cbData);
-                str = str.Substring(0, str.IndexOf("\0\0"));
-                value = str.Split('\0');
+                // The list ends at its first empty string; an empty list is stored as one null.
+                int end = str.IndexOf("\0\0", StringComparison.Ordinal);
+                str = str.Substring(0, end < 0 ? str.TrimEnd('\0').Length : end);
+                value = str.Length == 0 ? new string[0] : str.Split('\0');
                 return value;
         }//end switch
 

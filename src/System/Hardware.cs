@@ -2,7 +2,7 @@
  * Wraps Windows CE system calls from coredll, aygshell and BthUtil behind one instance class that
  * a form application creates and later disposes. The constructor tries to create an InputPanel and
  * relays its EnabledChanged notifications through the SIPChanged event; if that fails, the panel
- * members return false or do nothing. Most members are independent single calls. BackLightOn
+ * members return false or 0, or do nothing. Most members are independent single calls. BackLightOn
  * stores a power-requirement handle that BackLightNormal and Dispose release, and each clipboard
  * method opens and closes the clipboard around one read or write. The public ev and sf fields are
  * codes to pass to RunAppAtEvent and GetSpecialFolder.
@@ -86,8 +86,8 @@ namespace System
         private object[] eventObject;
 
         /// <summary>
-        /// Handle from SetPowerRequirement; it is zero until BackLightOn runs, and BackLightNormal
-        /// tests it against zero before releasing.
+        /// Handle from SetPowerRequirement; it is zero while no requirement is held, and
+        /// BackLightNormal tests it against zero before releasing and sets it back to zero.
         /// </summary>
         private IntPtr blHandle;
 
@@ -156,6 +156,9 @@ namespace System
         [DllImport("coredll.dll", SetLastError = true)]
         private static extern IntPtr LocalAlloc(uint uFlags, uint Bytes);
 
+        [DllImport("coredll.dll", SetLastError = true)]
+        private static extern IntPtr LocalFree(IntPtr hMem);
+
         [DllImport("coredll.dll")]
         internal static extern bool SHGetSpecialFolderPath(
                 IntPtr hwndOwner, // owner window. Can be NULL.
@@ -219,7 +222,9 @@ namespace System
             get
             {
                 // Returns the pixel height of the panel's current Bounds at the moment of the
-                // call.
+                // call, or 0 without a panel.
+                if (sip == null)
+                    return 0;
                 return ((InputPanel)sip).Bounds.Height;
             }
         }
@@ -337,9 +342,9 @@ namespace System
         {
             // Turn the screen back on using ExtEsc
             IntPtr hDC = GetDC(IntPtr.Zero);
-            // The query asks whether the QUERYESCSUPPORT escape itself is supported; a zero result
+            // The query asks whether the SETPOWERMANAGEMENT escape is supported; a zero result
             // makes the method throw instead of sending the power request.
-            int InglpData = QUERYESCSUPPORT;
+            int InglpData = SETPOWERMANAGEMENT;
             if (ExtEscape(hDC, QUERYESCSUPPORT, Marshal.SizeOf(InglpData.GetType()), ref InglpData, 0, IntPtr.Zero) != IntPtr.Zero)
             {
                 // The first element is the structure's byte length, 3 × 4 = 12, which is also
@@ -349,6 +354,7 @@ namespace System
             }
             else
             {
+                ReleaseDC(IntPtr.Zero, hDC);
                 throw new Exception("This device does not support display power on/off");
             }
             ReleaseDC(IntPtr.Zero, hDC);
@@ -377,14 +383,16 @@ namespace System
         public void BackLightOn()
         {
             // Requests power state 0 for the BKL1: device and keeps the returned handle in
-            // blHandle until BackLightNormal releases it.
-            blHandle = SetPowerRequirement("BKL1:", 0, 1, IntPtr.Zero, 0);
+            // blHandle until BackLightNormal releases it; while it is held, a call does nothing.
+            if (blHandle.ToInt32() == 0)
+                blHandle = SetPowerRequirement("BKL1:", 0, 1, IntPtr.Zero, 0);
         }
         public void BackLightNormal()
         {
-            // Does nothing when BackLightOn was never called, since blHandle is then still zero.
+            // Does nothing when no requirement is held, since blHandle is then zero.
             if (blHandle.ToInt32() != 0)
                 ReleasePowerRequirement(blHandle);
+            blHandle = IntPtr.Zero;
         }
 
         public void KeepAlive()
@@ -397,8 +405,14 @@ namespace System
 
         public void Dispose()
         {
-            // Disposal releases the backlight power requirement taken by BackLightOn.
+            // Disposal releases the backlight power requirement taken by BackLightOn, and the
+            // input panel.
             BackLightNormal();
+            if (sip != null)
+            {
+                ((InputPanel)sip).EnabledChanged -= new EventHandler(sip_EnabledChanged);
+                ((InputPanel)sip).Dispose();
+            }
         }
 
         private IntPtr StringToHGlobalUni(string s)
@@ -464,7 +478,11 @@ namespace System
 
             // A zero return from the API is turned into a general Exception.
             if (SetClipboardData(0x0d, hMem) == IntPtr.Zero)
+            {
+                LocalFree(hMem);
+                CloseClipboard();
                 throw new Exception("Error setting clipboard data.");
+            }
 
             CloseClipboard();
         }

@@ -14,7 +14,7 @@ using System.Windows.Forms;
 
 namespace Microsoft.WindowsCE.Forms
 {
-    public class InputPanel
+    public class InputPanel : System.ComponentModel.Component
     {
         private bool enabled;
 

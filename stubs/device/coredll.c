@@ -557,6 +557,12 @@ void *LocalAlloc(uint32_t flags, uint32_t bytes)
 	return calloc(1, bytes ? bytes : 1);
 }
 
+void *LocalFree(void *memory)
+{
+	free(memory);
+	return NULL;
+}
+
 int OpenClipboard(void *owner)
 {
 	if (clipboard_open)

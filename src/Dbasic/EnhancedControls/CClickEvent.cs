@@ -21,7 +21,7 @@ namespace Dbasic.EnhancedControls
 		}
 
 		/// <summary>
-		/// Only "click" is handled, and each repeat call adds another handler.
+		/// Only "click" is handled; a repeat call replaces the routine, and one handler stays hooked.
 		/// </summary>
 		public void AddRunTimeEvent(string eventName, string subName)
 		{
@@ -31,9 +31,15 @@ namespace Dbasic.EnhancedControls
 			if(delClick == null)
 				throw new Exception("Error assigning event to " + owner.propName.Remove(0,1)  + ".\nCheck the number of arguments of each event sub.");
 			if(owner is MenuItem)
+			{
+				((MenuItem)owner).Click -= new EventHandler(ClickEvent);
 				((MenuItem)owner).Click += new EventHandler(ClickEvent);
+			}
 			else
+			{
+				((Control)owner).Click -= new EventHandler(ClickEvent);
 				((Control)owner).Click += new EventHandler(ClickEvent);
+			}
 		}
 
 		public void AddEvents()

@@ -26,7 +26,7 @@ namespace Dbasic.EnhancedControls
         }
 
 		/// <summary>
-		/// Only "click" is handled, and each repeat call adds another handler.
+		/// Only "click" is handled; a repeat call replaces the routine, and one handler stays hooked.
 		/// </summary>
 		public void AddRunTimeEvent(string eventName, string subName)
 		{
@@ -36,6 +36,7 @@ namespace Dbasic.EnhancedControls
 				{
 					case "click":
 						delClick =(b4p.del0) b4p.htSubs[subName];
+						this.Click -= new EventHandler(ClickEvent);
 						this.Click += new EventHandler(ClickEvent);
 						break;
 				}
@@ -80,6 +81,7 @@ namespace Dbasic.EnhancedControls
 				{
 					delClick = 
 						(b4p.del0) b4p.htSubs[name + "_click"];
+					this.Click -= new EventHandler(ClickEvent);
 					this.Click += new EventHandler(ClickEvent);
 				}
 			}

@@ -167,13 +167,13 @@ namespace Dbasic
 			try
 			{
 				_setoffset();
-				if(_chkutc.Checked.ToString(cul).ToLower(cul).ToLower(cul)=="true")
+				if(_chkutc.Checked)
 				{
-					_dtpick.Value=(double)_dtpick.Value-((var_dt=="")?0:double.Parse(var_dt,cul));
+					_dtpick.Value=_dtpick.Value-((var_dt=="")?0:double.Parse(var_dt,cul));
 				}
 				else
 				{
-					_dtpick.Value=(double)_dtpick.Value+((var_dt=="")?0:double.Parse(var_dt,cul));
+					_dtpick.Value=_dtpick.Value+((var_dt=="")?0:double.Parse(var_dt,cul));
 				}
 				return "";
 			}
@@ -184,9 +184,9 @@ namespace Dbasic
 		{
 			try
 			{
-				timeFormat="zzz".Replace("M","m").Replace("S","s").Replace("T","t");
-				var_zt=TimeSpan.Parse(new DateTime((long)(double)DateTime.Now.Ticks).ToString(timeFormat,cul).TrimStart('+'),cul).TotalHours.ToString("+00.00;-00.00",cul);
-				timeFormat="HH:mm:ss".Replace("M","m").Replace("S","s").Replace("T","t");
+				timeFormat="zzz";
+				var_zt=TimeSpan.Parse(DateTime.Now.ToString(timeFormat,cul).TrimStart('+'),cul).TotalHours.ToString("+00.00;-00.00",cul);
+				timeFormat="HH:mm:ss";
 				return var_zt;
 			}
 			catch(Exception ex)
@@ -198,7 +198,7 @@ namespace Dbasic
 			{
 				var_zt=_txtzt.Text;
 				var_dst=_numdst.Value.ToString(cul);
-				var_dt=((((var_zt=="")?0:double.Parse(var_zt,cul))+((var_dst=="")?0:double.Parse(var_dst,cul)))*3.6E+10).ToString(cul);
+				var_dt=((((var_zt=="")?0:double.Parse(var_zt,cul))+((var_dst=="")?0:double.Parse(var_dst,cul)))*TimeSpan.TicksPerHour).ToString(cul);
 				return "";
 			}
 			catch(Exception ex)
@@ -282,10 +282,10 @@ namespace Dbasic
 						case "CheckBox":
 						case "Image":
 							Control var_hControl=(Control)htControls["_"+((var_name==null)?"":var_name).ToLower(cul)];
-							var_hControl.Left=(int)(2*var_hControl.Left);
-							var_hControl.Top=(int)(2*var_hControl.Top);
-							var_hControl.Height=(int)(2*var_hControl.Height);
-							var_hControl.Width=(int)(2*var_hControl.Width);
+							var_hControl.Left=2*var_hControl.Left;
+							var_hControl.Top=2*var_hControl.Top;
+							var_hControl.Height=2*var_hControl.Height;
+							var_hControl.Width=2*var_hControl.Width;
 							break;
 					}
 					var_x_c=var_x_c+1;
@@ -334,18 +334,18 @@ namespace Dbasic
 					MessageBox.Show("Please select a different viewing site or target."," Uchuhiko",MessageBoxButtons.OK,MessageBoxIcon.Information);
 					return "";
 				}
-				if(_chkutc.Checked.ToString(cul).ToLower(cul).ToLower(cul)=="true")
+				if(_chkutc.Checked)
 				{
 					var_slt=_dtpick.Value.ToString(cul);
 				}
 				else
 				{
-					var_slt=((double)_dtpick.Value-((var_dt=="")?0:double.Parse(var_dt,cul))).ToString(cul);
+					var_slt=(_dtpick.Value-((var_dt=="")?0:double.Parse(var_dt,cul))).ToString(cul);
 				}
 				var_dsc="http://space.jpl.nasa.gov/cgi-bin/wspace?";
 				var_dsc+=("tbody="+((string[])var_todata)[_cmbto.SelectedIndex]+"&vbody="+((string[])var_fmdata)[_cmbfrom.SelectedIndex]+"&month="+new DateTime((long)((var_slt=="")?0:double.Parse(var_slt,cul))).Month.ToString(cul)+"&day="+new DateTime((long)((var_slt=="")?0:double.Parse(var_slt,cul))).Day.ToString(cul)+"&year="+new DateTime((long)((var_slt=="")?0:double.Parse(var_slt,cul))).Year.ToString(cul)+"&hour="+new DateTime((long)((var_slt=="")?0:double.Parse(var_slt,cul))).Hour.ToString(cul)+"&minute="+new DateTime((long)((var_slt=="")?0:double.Parse(var_slt,cul))).Minute.ToString(cul));
 				var_dsc+=("&rfov="+_cmbfov.Items[_cmbfov.SelectedIndex].ToString()+"&bfov="+_cmbpercent.Items[_cmbpercent.SelectedIndex].ToString());
-				if(_radfov.Checked.ToString(cul).ToLower(cul).ToLower(cul)=="true")
+				if(_radfov.Checked)
 				{
 					var_dsc+="&fovmul=1";
 				}
@@ -353,15 +353,15 @@ namespace Dbasic
 				{
 					var_dsc+="&fovmul=-1";
 				}
-				if(_chkorbits.Checked.ToString(cul).ToLower(cul).ToLower(cul)=="true")
+				if(_chkorbits.Checked)
 				{
 					var_dsc+="&porbs=1";
 				}
-				if(_chkbright.Checked.ToString(cul).ToLower(cul).ToLower(cul)=="true")
+				if(_chkbright.Checked)
 				{
 					var_dsc+="&brite=1";
 				}
-				if(_chkcrafts.Checked.ToString(cul).ToLower(cul).ToLower(cul)=="true")
+				if(_chkcrafts.Checked)
 				{
 					var_dsc+="&showsc=1";
 				}
@@ -456,29 +456,29 @@ namespace Dbasic
 				_cmbto.Items.Add("...Charon");
 				((string[])var_todata)[34]="901";
 				_cmbto.Items.Add("Cassini spacecraft");
-				((string[])var_todata)[35]=(-82d).ToString(cul);
+				((string[])var_todata)[35]="-82";
 				_cmbto.Items.Add("Voyager 1 spacecraft");
-				((string[])var_todata)[36]=(-31d).ToString(cul);
+				((string[])var_todata)[36]="-31";
 				_cmbto.Items.Add("Voyager 2 spacecraft");
-				((string[])var_todata)[37]=(-32d).ToString(cul);
+				((string[])var_todata)[37]="-32";
 				_cmbto.Items.Add("Pioneer 10 spacecraft");
-				((string[])var_todata)[38]=(-23d).ToString(cul);
+				((string[])var_todata)[38]="-23";
 				_cmbto.Items.Add("Pioneer 11 spacecraft");
-				((string[])var_todata)[39]=(-24d).ToString(cul);
+				((string[])var_todata)[39]="-24";
 				_cmbto.Items.Add("Spitzer (SIRTF) spacecraft");
-				((string[])var_todata)[40]=(-79d).ToString(cul);
+				((string[])var_todata)[40]="-79";
 				_cmbto.Items.Add("Rosetta spacecraft");
-				((string[])var_todata)[41]=(-226d).ToString(cul);
+				((string[])var_todata)[41]="-226";
 				_cmbto.Items.Add("Ulysses spacecraft");
-				((string[])var_todata)[42]=(-55d).ToString(cul);
+				((string[])var_todata)[42]="-55";
 				_cmbto.Items.Add("Deep Impact spacecraft");
-				((string[])var_todata)[43]=(-70d).ToString(cul);
+				((string[])var_todata)[43]="-70";
 				_cmbto.Items.Add("New Horizons spacecraft");
-				((string[])var_todata)[44]=(-98d).ToString(cul);
+				((string[])var_todata)[44]="-98";
 				_cmbto.Items.Add("Messenger spacecraft");
-				((string[])var_todata)[45]=(-236d).ToString(cul);
+				((string[])var_todata)[45]="-236";
 				_cmbto.Items.Add("Phoenix spacecraft");
-				((string[])var_todata)[46]=(-84d).ToString(cul);
+				((string[])var_todata)[46]="-84";
 				_cmbfrom.Items.Add("above");
 				((string[])var_fmdata)[0]="1001";
 				_cmbfrom.Items.Add("below");
@@ -552,29 +552,29 @@ namespace Dbasic
 				_cmbfrom.Items.Add("...Charon");
 				((string[])var_fmdata)[35]="901";
 				_cmbfrom.Items.Add("Cassini spacecraft");
-				((string[])var_fmdata)[36]=(-82d).ToString(cul);
+				((string[])var_fmdata)[36]="-82";
 				_cmbfrom.Items.Add("Voyager 1 spacecraft");
-				((string[])var_fmdata)[37]=(-31d).ToString(cul);
+				((string[])var_fmdata)[37]="-31";
 				_cmbfrom.Items.Add("Voyager 2 spacecraft");
-				((string[])var_fmdata)[38]=(-32d).ToString(cul);
+				((string[])var_fmdata)[38]="-32";
 				_cmbfrom.Items.Add("Pioneer 10 spacecraft");
-				((string[])var_fmdata)[39]=(-23d).ToString(cul);
+				((string[])var_fmdata)[39]="-23";
 				_cmbfrom.Items.Add("Pioneer 11 spacecraft");
-				((string[])var_fmdata)[40]=(-24d).ToString(cul);
+				((string[])var_fmdata)[40]="-24";
 				_cmbfrom.Items.Add("Spitzer (SIRTF) spacecraft");
-				((string[])var_fmdata)[41]=(-79d).ToString(cul);
+				((string[])var_fmdata)[41]="-79";
 				_cmbfrom.Items.Add("Rosetta spacecraft");
-				((string[])var_fmdata)[42]=(-226d).ToString(cul);
+				((string[])var_fmdata)[42]="-226";
 				_cmbfrom.Items.Add("Ulysses spacecraft");
-				((string[])var_fmdata)[43]=(-55d).ToString(cul);
+				((string[])var_fmdata)[43]="-55";
 				_cmbfrom.Items.Add("Deep Impact spacecraft");
-				((string[])var_fmdata)[44]=(-70d).ToString(cul);
+				((string[])var_fmdata)[44]="-70";
 				_cmbfrom.Items.Add("New Horizons spacecraft");
-				((string[])var_fmdata)[45]=(-98d).ToString(cul);
+				((string[])var_fmdata)[45]="-98";
 				_cmbfrom.Items.Add("Messenger spacecraft");
-				((string[])var_fmdata)[46]=(-236d).ToString(cul);
+				((string[])var_fmdata)[46]="-236";
 				_cmbfrom.Items.Add("Phoenix spacecraft");
-				((string[])var_fmdata)[47]=(-84d).ToString(cul);
+				((string[])var_fmdata)[47]="-84";
 				_cmbto.SelectedIndex=0;
 				_cmbfrom.SelectedIndex=0;
 				return "";
@@ -596,7 +596,7 @@ namespace Dbasic
 		{
 			try
 			{
-				if(((int)MessageBox.Show("Sure to close Uchuhiko?"," Confirmation",MessageBoxButtons.YesNo,MessageBoxIcon.Question)).ToString(cul)=="7")
+				if(MessageBox.Show("Sure to close Uchuhiko?"," Confirmation",MessageBoxButtons.YesNo,MessageBoxIcon.Question)==DialogResult.No)
 				{
 					_frmmain.cancelClose=true;
 					return "";
@@ -615,13 +615,13 @@ namespace Dbasic
 			string var_i="";
 			try
 			{
-				dateFormat="mmm dd, yyyy".ToLower(cul).Replace("m","M");
-				timeFormat="HH:mm (tt)".Replace("M","m").Replace("S","s").Replace("T","t");
+				dateFormat="MMM dd, yyyy";
+				timeFormat="HH:mm (tt)";
 				var_i="Viewing:\r\n";
 				var_i+=(_cmbto.Items[_cmbto.SelectedIndex].ToString().Replace("...","")+" from "+_cmbfrom.Items[_cmbfrom.SelectedIndex].ToString().Replace("...","")+"\r\n");
-				if(_radfov.Checked.ToString(cul).ToLower(cul).ToLower(cul)=="true")
+				if(_radfov.Checked)
 				{
-					var_i+=("Field of view: "+_cmbfov.Items[_cmbfov.SelectedIndex].ToString()+'°'.ToString(cul)+"\r\n");
+					var_i+=("Field of view: "+_cmbfov.Items[_cmbfov.SelectedIndex].ToString()+"°\r\n");
 				}
 				else
 				{
@@ -629,8 +629,8 @@ namespace Dbasic
 				}
 				var_i+="Image size: 800 x 450 px\r\n\r\n";
 				var_i+="Selected date & time:\r\n";
-				var_i+=(new DateTime((long)(double)_dtpick.Value).ToString(dateFormat,cul)+" "+new DateTime((long)(double)_dtpick.Value).ToString(timeFormat,cul)+"\r\n");
-				if(_chkutc.Checked.ToString(cul).ToLower(cul).ToLower(cul)=="true")
+				var_i+=(new DateTime((long)_dtpick.Value).ToString(dateFormat,cul)+" "+new DateTime((long)_dtpick.Value).ToString(timeFormat,cul)+"\r\n");
+				if(_chkutc.Checked)
 				{
 					var_i+="(Universal Time GMT)\r\n";
 				}
@@ -658,9 +658,9 @@ namespace Dbasic
 				htControls.Add("_reg",_reg);
 				if(!CEnhancedObject.htShemotAzamim.Contains(_reg)) 
 					CEnhancedObject.htShemotAzamim.Add(_reg,"_reg");
-				_reg.RootKey(2147483649U);
+				_reg.RootKey(Registry.Registry.rtCurrentUser);
 				htControls.Remove("_pnl1obj");
-				_pnl1obj=new Door.Object(bool.Parse("false".ToLower(cul)));
+				_pnl1obj=new Door.Object(false);
 				htControls.Add("_pnl1obj",_pnl1obj);
 				if(!CEnhancedObject.htShemotAzamim.Contains(_pnl1obj)) 
 					CEnhancedObject.htShemotAzamim.Add(_pnl1obj,"_pnl1obj");
@@ -676,12 +676,12 @@ namespace Dbasic
 				if(!CEnhancedObject.htShemotAzamim.Contains(_dtpick)) 
 					CEnhancedObject.htShemotAzamim.Add(_dtpick,"_dtpick");
 				_dtpick.Height=(int)(_dtpick.Height*((var_fg=="")?0:double.Parse(var_fg,cul)));
-				_dtpick.Format=8;
+				_dtpick.Format=(int)DateTimePickerFormat.Custom;
 				_dtpick.CustomFormat="MMM dd, yyyy HH:mm";
 				_loadtargets();
 				_txtzt.Text=_gettimezone();
 				var_dst=_numdst.Value.ToString(cul);
-				var_dt=((((var_zt=="")?0:double.Parse(var_zt,cul))+((var_dst=="")?0:double.Parse(var_dst,cul)))*3.6E+10).ToString(cul);
+				var_dt=((((var_zt=="")?0:double.Parse(var_zt,cul))+((var_dst=="")?0:double.Parse(var_dst,cul)))*TimeSpan.TicksPerHour).ToString(cul);
 				_cmbfov.SelectedIndex=3;
 				_cmbpercent.SelectedIndex=7;
 				_imgsim.Width=800;
@@ -689,7 +689,7 @@ namespace Dbasic
 				_frmmain.show();
 				_setcontextmenu();
 				htControls.Remove("_obj");
-				_obj=new Door.Object(bool.Parse("false".ToLower(cul)));
+				_obj=new Door.Object(false);
 				htControls.Add("_obj",_obj);
 				if(!CEnhancedObject.htShemotAzamim.Contains(_obj)) 
 					CEnhancedObject.htShemotAzamim.Add(_obj,"_obj");
@@ -708,13 +708,13 @@ namespace Dbasic
 			try
 			{
 				_setoffset();
-				if(_chkutc.Checked.ToString(cul).ToLower(cul).ToLower(cul)=="true")
+				if(_chkutc.Checked)
 				{
 					_dtpick.Value=DateTime.Now.Ticks-((var_dt=="")?0:double.Parse(var_dt,cul));
 				}
 				else
 				{
-					_dtpick.Value=(double)DateTime.Now.Ticks;
+					_dtpick.Value=DateTime.Now.Ticks;
 				}
 				return "";
 			}
@@ -731,13 +731,13 @@ namespace Dbasic
 					if(err_getsimimage1==1)
 					{
 						err_getsimimage1 = 0;
-						System.Windows.Forms.Cursor.Current=(bool.Parse("false".ToLower(cul))?System.Windows.Forms.Cursors.WaitCursor:System.Windows.Forms.Cursors.Default);
+						System.Windows.Forms.Cursor.Current=System.Windows.Forms.Cursors.Default;
 						MessageBox.Show("Device is offline or service or desired image not currently available."," Uchuhiko",MessageBoxButtons.OK,MessageBoxIcon.Information);
 						return "";
 					}
 				}
 				x=1;
-				System.Windows.Forms.Cursor.Current=(bool.Parse("true".ToLower(cul))?System.Windows.Forms.Cursors.WaitCursor:System.Windows.Forms.Cursors.Default);
+				System.Windows.Forms.Cursor.Current=System.Windows.Forms.Cursors.WaitCursor;
 				htControls.Remove("_request");
 				_request=new HTTP.WebRequest(var_u);
 				htControls.Add("_request",_request);
@@ -753,7 +753,7 @@ namespace Dbasic
 				_obj.CreateNew("System.Drawing.Bitmap"+Door.Object.System_Drawing,_args.Value);
 				_imgsim.MyBitmap=Other.GetBitmapFromString(_obj.Value);
 				_response.Close();
-				System.Windows.Forms.Cursor.Current=(bool.Parse("false".ToLower(cul))?System.Windows.Forms.Cursors.WaitCursor:System.Windows.Forms.Cursors.Default);
+				System.Windows.Forms.Cursor.Current=System.Windows.Forms.Cursors.Default;
 				return "";
 			}
 			catch(Exception ex)
@@ -772,7 +772,7 @@ namespace Dbasic
 		{
 			try
 			{
-				if(_chkback.Checked.ToString(cul).ToLower(cul).ToLower(cul)=="true")
+				if(_chkback.Checked)
 				{
 					_hard.BackLightOn();
 				}

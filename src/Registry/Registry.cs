@@ -76,7 +76,7 @@ namespace Registry
         }
         public void CreateSubKey(string SubKey, string NewSubKey)
         {
-            uint newKey = (uint)RegOptions.NonVolatile;
+            uint newKey = 0;
             uint phkResult = OpenSubKey(SubKey);
             KeyDisposition lpdwStatus = (KeyDisposition)0;
             RegOptions dwOptions = RegOptions.NonVolatile;
@@ -89,7 +89,7 @@ namespace Registry
         private uint OpenSubKey(string name)
         {
             uint handle = 0;
-            int result = RegOpenKeyEx(m_handle, name, 0, (int)RegOptions.NonVolatile, ref handle);
+            int result = RegOpenKeyEx(m_handle, name, 0, 0, ref handle);
             if (result == 0)
             {   return handle;  }
             else
@@ -196,18 +196,18 @@ namespace Registry
         switch (type)
         {
             case RegistryValueKind.REG_BINARY:
-                return (object) dataArray;
+                return dataArray;
             case RegistryValueKind.REG_DWORD:
                 if (cbData < 4) 
                     return dataArray[0];
-                return (object) BitConverter.ToInt32(dataArray, 0);
+                return BitConverter.ToInt32(dataArray, 0);
             case RegistryValueKind.REG_SZ:
             case RegistryValueKind.REG_EXPAND_SZ: // not handled
-                str = ASCIIEncoding.Unicode.GetString(dataArray, 0, cbData);
+                str = Encoding.Unicode.GetString(dataArray, 0, cbData);
                 return str.Split('\0')[0];
 
             case RegistryValueKind.REG_MULTI_SZ:
-                str = ASCIIEncoding.Unicode.GetString(dataArray, 0, cbData);
+                str = Encoding.Unicode.GetString(dataArray, 0, cbData);
                 // The list ends at its first empty string; an empty list is stored as one null.
                 int end = str.IndexOf("\0\0", StringComparison.Ordinal);
                 str = str.Substring(0, end < 0 ? str.TrimEnd('\0').Length : end);
@@ -240,7 +240,7 @@ namespace Registry
         public void SetStringValue(string SubKey,string ValueName, string Value)
         {
             RegistryValueKind type = RegistryValueKind.REG_SZ;
-            byte[] bData = ASCIIEncoding.Unicode.GetBytes(Value+'\0');
+            byte[] bData = Encoding.Unicode.GetBytes(Value+'\0');
             int cbData = bData.Length;
 
             uint hKey = OpenSubKey(SubKey);
@@ -298,7 +298,7 @@ namespace Registry
                 regSZEncoding.Append('\0');
 
                 // Convert the built entry into a Unicode byte array:
-                bData = ASCIIEncoding.Unicode.GetBytes(regSZEncoding.ToString());
+                bData = Encoding.Unicode.GetBytes(regSZEncoding.ToString());
                 // and the final byte size of the entry:
                 int cbData =bData.Length;
 

@@ -6,20 +6,20 @@ using System.Text;
 namespace HTTP {
 	public class WebRequest : IDisposable {
 		private HttpWebRequest req = null;
-		private Encoding e;
+		private Encoding encoding;
 
 		public WebRequest(string URL) {
-			e = Encoding.UTF8;
+			encoding = Encoding.UTF8;
 			req = (HttpWebRequest)HttpWebRequest.Create(URL);
 			req.Timeout = 10000;
 		}
 		public WebRequest(string URL, int CodePage) {
-			e = Encoding.GetEncoding(CodePage);
+			encoding = Encoding.GetEncoding(CodePage);
 			req = (HttpWebRequest)HttpWebRequest.Create(URL);
 			req.Timeout = 10000;
 		}
 		public WebRequest(string URL, string UserName, string Password) {
-			e = Encoding.UTF8;
+			encoding = Encoding.UTF8;
 			req = (HttpWebRequest)HttpWebRequest.Create(URL);
 			req.PreAuthenticate = true;
 			req.Credentials = new NetworkCredential(UserName, Password);

@@ -24,9 +24,9 @@ namespace System
         public event EventHandler HardKeyPressed
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { j += value; }
+            add { hardKeyPressed += value; }
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { j -= value; }
+            remove { hardKeyPressed -= value; }
         }
 
 
@@ -52,7 +52,7 @@ namespace System
         public int KeyDown = 0x28; // VK_DOWN	Down arrow key
         public int KeyEnter = 0x0D; // VK_RETURN Enter key
 
-        private EventHandler j;
+        private EventHandler hardKeyPressed;
         private object[] eventObject;
 
         private bool hardKeys;
@@ -131,8 +131,8 @@ namespace System
         private void ButtonPressed(int button)
         {
             this.KeyPressed = button;
-            if (this.j != null)
-                j(eventObject, null);
+            if (this.hardKeyPressed != null)
+                hardKeyPressed(eventObject, null);
         }
 
         private void RegisterRecordKey(System.IntPtr hWnd)

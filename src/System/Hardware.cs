@@ -29,9 +29,9 @@ namespace System
         public event EventHandler SIPChanged
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { h += value; }
+            add { sipChanged += value; }
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { h -= value; }
+            remove { sipChanged -= value; }
         }
         /// <summary>
         /// Event codes for RunAppAtEvent. They are instance fields, so a caller needs a Hardware
@@ -79,7 +79,7 @@ namespace System
         /// an InputPanel.
         /// </summary>
         private object sip = null;
-        private EventHandler h;
+        private EventHandler sipChanged;
         /// <summary>
         /// Passed as the sender of SIPChanged; holds this instance and the event name.
         /// </summary>
@@ -130,7 +130,7 @@ namespace System
         private static extern void keybd_event(byte bVk, byte bScan, uint dwFlags, uint dwExtraInfo);
 
         [DllImport("coredll.dll")]
-        static extern IntPtr SetPowerRequirement(string pvDevice, int PowerState, int DeviceFlages, IntPtr pvSystemState, int StateFlags);
+        static extern IntPtr SetPowerRequirement(string pvDevice, int PowerState, int DeviceFlags, IntPtr pvSystemState, int StateFlags);
 
         [DllImport("coredll.dll")]
         static extern int ReleasePowerRequirement(IntPtr handle);
@@ -344,8 +344,8 @@ namespace System
             IntPtr hDC = GetDC(IntPtr.Zero);
             // The query asks whether the SETPOWERMANAGEMENT escape is supported; a zero result
             // makes the method throw instead of sending the power request.
-            int InglpData = SETPOWERMANAGEMENT;
-            if (ExtEscape(hDC, QUERYESCSUPPORT, Marshal.SizeOf(InglpData.GetType()), ref InglpData, 0, IntPtr.Zero) != IntPtr.Zero)
+            int queriedEscape = SETPOWERMANAGEMENT;
+            if (ExtEscape(hDC, QUERYESCSUPPORT, Marshal.SizeOf(queriedEscape.GetType()), ref queriedEscape, 0, IntPtr.Zero) != IntPtr.Zero)
             {
                 // The first element is the structure's byte length, 3 × 4 = 12, which is also
                 // passed as the input size.
@@ -520,8 +520,8 @@ namespace System
         {
             // Uses the eventObject array as the sender and null arguments; nothing is raised when
             // no handler is attached.
-            if (this.h != null)
-                h(eventObject, null);
+            if (this.sipChanged != null)
+                sipChanged(eventObject, null);
         }
 
         public void ChangeInputMode(bool Numeric)

@@ -139,7 +139,7 @@ namespace Dbasic
 				_globals();
 				_app_start();
 				if(shownForm!=null) 
-					Application.Run((Form)shownForm);
+					Application.Run(shownForm);
 			}
 			catch(Exception ex)
 			{

@@ -58,7 +58,7 @@ namespace Dbasic.EnhancedControls
 			}
 			else
 			{
-				Control c=(Control)this;
+				Control c=this;
 				// Climbs through nested containers until it reaches the one whose parent is a
 				// form.
 				while(!(c.Parent is Form))
